@@ -142,11 +142,12 @@ namespace Lanvivik.CSharp.Extensions.Repository
             var entity = DbSet.Find(id);
             if (entity == null) return;
 
-            // Soft-deletable entities are only flagged unless a hard remove is asked for; the flag
-            // reaches the database when the unit of work saves.
+            // Soft-deletable entities are only flagged, with UpdatedAt set to now, unless a hard
+            // remove is asked for; the change reaches the database when the unit of work saves.
             if (SoftDeletable && !isHardRemove)
             {
                 ((ISoftDelete)entity).IsDeleted = true;
+                ((ISoftDelete)entity).UpdatedAt = DateTime.Now;
             }
             else
             {
@@ -161,10 +162,11 @@ namespace Lanvivik.CSharp.Extensions.Repository
         public virtual void Remove(T entity)
         {
             // There is no hard-remove option here, so soft-deletable entities are always flagged,
-            // never removed.
+            // with UpdatedAt set to now, never removed.
             if (SoftDeletable)
             {
                 ((ISoftDelete)entity).IsDeleted = true;
+                ((ISoftDelete)entity).UpdatedAt = DateTime.Now;
             }
             else
             {
@@ -176,7 +178,11 @@ namespace Lanvivik.CSharp.Extensions.Repository
         {
             if (SoftDeletable)
             {
-                entities.ForEach(x => ((ISoftDelete)x).IsDeleted = true);
+                entities.ForEach(x =>
+                {
+                    ((ISoftDelete)x).IsDeleted = true;
+                    ((ISoftDelete)x).UpdatedAt = DateTime.Now;
+                });
             }
             else
             {
