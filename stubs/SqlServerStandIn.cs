@@ -31,7 +31,7 @@ namespace Stubs
 
             // The last id the table handed out, or the seed 1 where it has handed out none.
             connection.BindFunction(new SQLiteFunctionAttribute("IDENT_CURRENT", 1, FunctionType.Scalar),
-                (SQLiteInvokeDelegate)((name, args) =>
+                (SQLiteInvokeDelegate)((invoke, args) =>
                 {
                     using (var command = new SQLiteCommand("SELECT seq FROM sqlite_sequence WHERE name = @name", connection))
                     {
@@ -42,7 +42,7 @@ namespace Stubs
 
             // AUTOINCREMENT in SQLite always steps by 1.
             connection.BindFunction(new SQLiteFunctionAttribute("IDENT_INCR", 1, FunctionType.Scalar),
-                (SQLiteInvokeDelegate)((name, args) => 1L), null);
+                (SQLiteInvokeDelegate)((invoke, args) => 1L), null);
             return connection;
         }
     }
