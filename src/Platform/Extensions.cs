@@ -51,8 +51,7 @@ namespace Lanvivik.CSharp.Extensions.Platform
         {
             // Inserts a space before each capital not at a word start, e.g. "DueSoon" becomes "Due
             // Soon"; runs of capitals are split letter by letter.
-            string formatted = Regex.Replace(val.ToString(), @"(\B[A-Z])", " $1");
-            return formatted;
+            return Regex.Replace(val.ToString(), @"(\B[A-Z])", " $1");
         }
 
         /// <summary>
