@@ -70,12 +70,12 @@ namespace Lanvivik.CSharp.Extensions.Repository
         public virtual IQueryable<T> GetAll(bool includeDeleted = false)
         {
             // includeDeleted bypasses every filter from ApplyFilters, not just a soft-delete one.
-            return includeDeleted ? DbSet.AsQueryable() : _queryable.AsQueryable();
+            return includeDeleted ? DbSet.AsQueryable() : _queryable;
         }
 
         public virtual IQueryable<TV> GetAll<TV>()
         {
-            return _queryable.OfType<TV>().AsQueryable();
+            return _queryable.OfType<TV>();
         }
 
         public BindingList<T> GetAllBindable()
