@@ -195,10 +195,10 @@ namespace Lanvivik.CSharp.Extensions.Repository
         /// </summary>
         public virtual void RemoveRange(Expression<Func<T, bool>> predicate)
         {
-            var entity = _queryable.Where(predicate);
+            var matches = _queryable.Where(predicate);
             // Each match goes through Remove(T), so soft-deletable types are flagged rather than
             // deleted.
-            foreach (var t in entity) Remove(t);
+            foreach (var match in matches) Remove(match);
         }
 
 
