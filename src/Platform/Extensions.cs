@@ -59,14 +59,14 @@ namespace Lanvivik.CSharp.Extensions.Platform
         /// </summary>
         public static List<string> GetAllFormatted(this Type enumType)
         {
-            string[] values = Enum.GetNames(enumType);
+            string[] names = Enum.GetNames(enumType);
 
-            for (var i = 0; i < values.Length; i++)
+            for (var i = 0; i < names.Length; i++)
             {
-                values[i] = Regex.Replace(values[i], @"(\B[A-Z])", " $1");
+                names[i] = Regex.Replace(names[i], @"(\B[A-Z])", " $1");
             }
 
-            return values.ToList();
+            return names.ToList();
         }
 
         /// <summary>
